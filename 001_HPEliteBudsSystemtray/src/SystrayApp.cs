@@ -7,7 +7,6 @@ using System.Diagnostics;
 using Windows.ApplicationModel.AppService;
 using Windows.Foundation.Collections;
 using Windows.ApplicationModel;
-using Windows.UI.Notifications;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
