@@ -10,7 +10,7 @@ namespace Draravik
         /// No arguments runs the self-test; SPL with 9 thresholds computes one ear, SPL with 9 left
         /// and 9 right thresholds computes both ears.
         /// </summary>
-        static int Main(string[] args)
+        internal static int Main(string[] args)
         {
             NL2lib nl2 = new NL2lib();
             if (args.Length == 0)
