@@ -75,9 +75,15 @@ namespace Tests
         {
             File.WriteAllText(stateFile, "{\"connectionStatus\": \"Connected\", \"leftBattery\": 80, \"rightBattery\": 5}");
 
+            TextWriter console = Console.Out;
+            StringWriter sent = new StringWriter();
+            Console.SetOut(sent);
             SystrayApp app = new SystrayApp();
+            Console.SetOut(console);
             NotifyIcon notifyIcon = Field<NotifyIcon>(app, "notifyIcon");
             PumpUntil(() => notifyIcon.Text.Contains("R: 5%"), 10);
+
+            Assert.Equal("HPElite: detectPairing", sent.ToString().Trim());
 
             Form form = Field<Form>(app, "form");
             Assert.Contains(Field<PictureBox>(app, "earbud1"), form.Controls.Cast<Control>());
