@@ -25,12 +25,17 @@ namespace Tests
 
         private static string[] Run(params string[] args)
         {
+            return Run(0, args);
+        }
+
+        private static string[] Run(int exitCode, string[] args)
+        {
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
             try
             {
-                Assert.Equal(0, Program.Main(args));
+                Assert.Equal(exitCode, Program.Main(args));
             }
             finally
             {
@@ -80,14 +85,10 @@ namespace Tests
         [InlineData("0 40 40 40 40 x 40 40 40 40")]
         public void WrongArgumentsPrintTheUsage(string arguments)
         {
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            int exitCode = Program.Main(arguments.Split());
-            Console.SetOut(console);
+            string[] lines = Run(1, arguments.Split(' '));
 
-            Assert.Equal(1, exitCode);
-            Assert.StartsWith("usage:", output.ToString());
+            Assert.Single(lines);
+            Assert.StartsWith("usage:", lines[0]);
         }
 
         [Fact]
