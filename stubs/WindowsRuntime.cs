@@ -3,7 +3,7 @@
 // behind the connection: the JSON file named by the environment variable APPSERVICE_STATE holds
 // what the app knows of the earbuds (sample: stubs/appservice-state.json). While that file exists
 // the app service opens and answers every message with the file's top-level values; once it is
-// gone the service closes. Only the members the program calls are here.
+// gone a connection that reached the app closes. Only the members the program calls are here.
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Windows.Foundation;
@@ -96,6 +96,9 @@ namespace Windows.ApplicationModel.AppService
         public event TypedEventHandler<AppServiceConnection, AppServiceRequestReceivedEventArgs> RequestReceived;
         public event TypedEventHandler<AppServiceConnection, AppServiceClosedEventArgs> ServiceClosed;
 
+        // Set while the connection has reached the companion app; only such a connection closes.
+        private bool reached;
+
         private static string StatePath
         {
             get { return global::System.Environment.GetEnvironmentVariable("APPSERVICE_STATE"); }
@@ -108,12 +111,13 @@ namespace Windows.ApplicationModel.AppService
 
         public Task<AppServiceConnectionStatus> OpenAsync()
         {
-            return Task.FromResult(HostRunning ? AppServiceConnectionStatus.Success : AppServiceConnectionStatus.AppUnavailable);
+            reached = HostRunning;
+            return Task.FromResult(reached ? AppServiceConnectionStatus.Success : AppServiceConnectionStatus.AppUnavailable);
         }
 
         /// <summary>
         /// The companion app answers with what it knows of the earbuds, raised as RequestReceived
-        /// on a thread-pool thread; without it the service closes.
+        /// on a thread-pool thread; without it a connection that reached it closes, once.
         /// </summary>
         public Task<AppServiceResponse> SendMessageAsync(ValueSet message)
         {
@@ -128,13 +132,18 @@ namespace Windows.ApplicationModel.AppService
                     state.Add(property.Name, value != null ? value.Value : property.Value);
                 }
                 response.Status = AppServiceResponseStatus.Success;
+                reached = true;
                 AppServiceRequestReceivedEventArgs args = new AppServiceRequestReceivedEventArgs { Request = new AppServiceRequest { Message = state } };
                 Task.Run(() => RequestReceived?.Invoke(this, args));
             }
             else
             {
                 response.Status = AppServiceResponseStatus.Failure;
-                Task.Run(() => ServiceClosed?.Invoke(this, new AppServiceClosedEventArgs()));
+                if (reached)
+                {
+                    reached = false;
+                    Task.Run(() => ServiceClosed?.Invoke(this, new AppServiceClosedEventArgs()));
+                }
             }
             return Task.FromResult(response);
         }

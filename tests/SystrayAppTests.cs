@@ -138,7 +138,7 @@ namespace Tests
             Application.DoEvents();
             Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
             Assert.True(form.Visible);
-            Assert.Equal(new Point(workingArea.Width - form.Width, workingArea.Height - form.Height), form.Location);
+            Assert.Equal(new Point(workingArea.Right - form.Width, workingArea.Bottom - form.Height), form.Location);
 
             Field<Button>(app, "dismissButton").PerformClick();
             Assert.False(form.Visible);

@@ -162,9 +162,8 @@ namespace HPEliteBudsSystemtray
                 else
                 {
                     
-                    // A single retry with the same setup. If it also fails, nothing further
-                    // happens here. Later sends only recreate the connection when the field is
-                    // null.
+                    // A single retry with the same setup. If it also fails, the field is cleared,
+                    // so the next send recreates the connection.
                     InitializeConnectionStartup();
                 }
 
@@ -196,7 +195,7 @@ namespace HPEliteBudsSystemtray
                     await SendToUWP(message);
                 } else
                 {
-
+                    connection = null;
                 }
             }
             catch (Exception ex)
@@ -212,8 +211,8 @@ namespace HPEliteBudsSystemtray
                 connection = new AppServiceConnection();
                 connection.PackageFamilyName = Package.Current.Id.FamilyName;
                 connection.AppServiceName = "HPElite";
-                // Unlike the other setup paths, this one subscribes no ServiceClosed handler.
                 connection.RequestReceived += Connection_RequestReceived;
+                connection.ServiceClosed += Connection_ServiceClosed;
 
                 // The open status is not checked. RefreshData runs in either case.
                 AppServiceConnectionStatus status = await connection.OpenAsync();
@@ -455,6 +454,7 @@ namespace HPEliteBudsSystemtray
                         dismissButton.FlatStyle = FlatStyle.Flat;
                         dismissButton.FlatAppearance.BorderColor = Color.FromArgb(45, 45, 45);
                         // Dismiss only hides the popup. The tray icon and polling keep running.
+                        dismissButton.Click -= Minimize;
                         dismissButton.Click += Minimize;
 
                         helpButton.Width = 108;
@@ -468,7 +468,8 @@ namespace HPEliteBudsSystemtray
                         helpButton.FlatAppearance.BorderColor = Color.FromArgb(0, 150, 214);
                         // The troubleshoot button launches the same protocol address as the
                         // connected-layout link.
-                        helpButton.Click += (sender, e) => LaunchUrlAsync(sender, e);
+                        helpButton.Click -= LaunchUrlAsync;
+                        helpButton.Click += LaunchUrlAsync;
                         helpButton.Font = new Font("IXVEVO Simplified", 10F);
 
 
@@ -519,6 +520,7 @@ namespace HPEliteBudsSystemtray
                     dismissButton.Font = new Font("IXVEVO Simplified", 10F);
                     dismissButton.FlatStyle = FlatStyle.Flat;
                     dismissButton.FlatAppearance.BorderColor = Color.FromArgb(45, 45, 45);
+                    dismissButton.Click -= Minimize;
                     dismissButton.Click += Minimize;
 
                     helpButton.Width = 108;
@@ -530,7 +532,8 @@ namespace HPEliteBudsSystemtray
                     helpButton.Top = 163;
                     helpButton.FlatStyle = FlatStyle.Flat;
                     helpButton.FlatAppearance.BorderColor = Color.FromArgb(0, 150, 214);
-                    helpButton.Click += (sender, e) => LaunchUrlAsync(sender, e);
+                    helpButton.Click -= LaunchUrlAsync;
+                    helpButton.Click += LaunchUrlAsync;
                     helpButton.Font = new Font("IXVEVO Simplified", 10F);
 
                     form.Controls.Add(title);
@@ -549,13 +552,12 @@ namespace HPEliteBudsSystemtray
             try
             {
                 // The normal earbud image is restored before every update, so a bud that was
-                // disabled at 255 reappears when a real level arrives. This line runs outside the
-                // Invoke, so it executes on the calling thread.
-                earbud1.Image = Properties.Resources.leftearbud;
+                // disabled at 255 reappears when a real level arrives.
                 if (form.InvokeRequired)
                 {
                     form.Invoke(new Action(() =>
                     {
+                        earbud1.Image = Properties.Resources.leftearbud;
                         batteryLabel.Text = leftBatteryStrings + "%";
                         batteryLabel.Width = 30;
                         batteryLabel.Height = 20;
@@ -638,6 +640,7 @@ namespace HPEliteBudsSystemtray
                 }
                 else
                 {
+                    earbud1.Image = Properties.Resources.leftearbud;
                     batteryLabel.Text = leftBatteryStrings + "%";
                     batteryLabel.Width = 30;
                     batteryLabel.Height = 20;
@@ -719,11 +722,11 @@ namespace HPEliteBudsSystemtray
             {
                 // This mirrors UpdateLeftBatteryUI for the right bud and uses the same level
                 // ranges.
-                earbud2.Image = Properties.Resources.rightearbud;
                 if (form.InvokeRequired)
                 {
                     form.Invoke(new Action(() =>
                     {
+                        earbud2.Image = Properties.Resources.rightearbud;
                         batteryLabel2.Text = rightBatteryStrings + "%";
                         batteryLabel2.Width = 30;
                         batteryLabel2.Height = 20;
@@ -798,6 +801,7 @@ namespace HPEliteBudsSystemtray
                 }
                 else
                 {
+                    earbud2.Image = Properties.Resources.rightearbud;
                     batteryLabel2.Text = rightBatteryStrings + "%";
                     batteryLabel2.Width = 30;
                     batteryLabel2.Height = 20;
@@ -1001,8 +1005,8 @@ namespace HPEliteBudsSystemtray
                     // area, which keeps it clear of the taskbar. The position is set after Show,
                     // so a hidden form is moved each time it opens.
                     Rectangle screenBounds = Screen.PrimaryScreen.WorkingArea;
-                    int x = screenBounds.Width - form.Width;
-                    int y = screenBounds.Height - form.Height;
+                    int x = screenBounds.Right - form.Width;
+                    int y = screenBounds.Bottom - form.Height;
                     form.Location = new Point(x, y);
 
                 }

@@ -198,7 +198,7 @@ namespace Draravik.IXRETEC
 
             // Every threshold passed here is the 999 missing marker, because REDD is filled with
             // 999 above.
-            Globals.CrossOverFrequencies_NL2(CF, BWC, ACINL, REDD, freqInChannel);
+            Globals.CrossOverFrequencies_NL2(CF, BWC, ACINR, REDD, freqInChannel);
 
             Globals.setBWC(BWC, CF);
             Globals.CompressionThreshold_NL2(CT, bandwidth, selection, MPO, ed.haType, ed.direction, ed.mic, WDRCnum);
@@ -216,7 +216,7 @@ namespace Draravik.IXRETEC
                 ACINL, //double *ACIN_other,
                 option); //int leftright)
 
-            Globals.CrossOverFrequencies_NL2(CF, BWC, ACINR, REDD, freqInChannel);
+            Globals.CrossOverFrequencies_NL2(CF, BWC, ACINL, REDD, freqInChannel);
 
             Globals.setBWC(BWC, CF);
             Globals.CompressionThreshold_NL2(CT, bandwidth, selection, MPO, ed.haType, ed.direction, ed.mic, WDRCnum);
@@ -417,7 +417,7 @@ namespace Draravik.IXRETEC
             // The crossover points, BWC and compression thresholds are recomputed from one ear's
             // thresholds before that ear's insertion gain. The second block below repeats this for
             // the other ear, so the order of these calls within each block matters.
-            Globals.CrossOverFrequencies_NL2(CF, BWC, REDD, THR, freqInChannel);
+            Globals.CrossOverFrequencies_NL2(CF, BWC, ACIN, THR, freqInChannel);
 
             Globals.setBWC(BWC, CF);
             Globals.CompressionThreshold_NL2(CT, bandwidth, selection, MPO, ed.haType, ed.direction, ed.mic, WDRCnum);
@@ -427,8 +427,8 @@ namespace Draravik.IXRETEC
             // insertion gain
             Globals.CenterFrequencies(k1, CF, BWC);
             // insGainR is computed from ACIN, which holds the right-ear data, with REDD (left)
-            // passed as the other ear. Note that the crossover frequencies just above were
-            // computed from REDD.
+            // passed as the other ear, after the crossover frequencies just above were computed
+            // from ACIN.
             Globals.RealEarInsertionGain_NL2(insGainR, ACIN, THR, //double *insGain, double *AcIn, double *THR,
                 CalType, //int CalibSPL,
                 ear, //int MICKEY,
@@ -438,7 +438,7 @@ namespace Draravik.IXRETEC
                 REDD, //double *ACIN_other,
                 option); //int leftright)
 
-            Globals.CrossOverFrequencies_NL2(CF, BWC, ACIN, THR, freqInChannel);
+            Globals.CrossOverFrequencies_NL2(CF, BWC, REDD, THR, freqInChannel);
 
             Globals.setBWC(BWC, CF);
             Globals.CompressionThreshold_NL2(CT, bandwidth, selection, MPO, ed.haType, ed.direction, ed.mic, WDRCnum);
