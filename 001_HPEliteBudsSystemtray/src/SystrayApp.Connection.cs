@@ -57,7 +57,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: Connection_RequestReceived" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: Connection_RequestReceived" + ex.Message);
             }
         }
 
@@ -77,7 +77,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: Connection_ServiceClosed" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: Connection_ServiceClosed" + ex.Message);
             }
         }
     }

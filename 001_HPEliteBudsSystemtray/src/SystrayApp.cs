@@ -50,13 +50,13 @@ namespace HPEliteBudsSystemtray
         private string rightBatteryStrings = "0";
         private string previousStatus = "Disconnected";
 
-        private bool showErrowMessages;
+        private bool showErrorMessages;
 
         /// <summary>
         /// This is read at field initialisation, before the constructor body runs. Only the user's
         /// first preferred language is used.
         /// </summary>
-        private string languageCode = Windows.System.UserProfile.GlobalizationPreferences.Languages[0];
+        private string languageCode = GlobalizationPreferences.Languages[0];
         private JToken translatedStrings;
 
         public SystrayApp()
@@ -129,11 +129,11 @@ namespace HPEliteBudsSystemtray
             }
         }
         /// <summary>
-        /// showErrowMessages defaults to false, so errors are silent unless it is set.
+        /// showErrorMessages defaults to false, so errors are silent unless it is set.
         /// </summary>
         private void ShouldShowMessageBox(string message)
         {
-            if (showErrowMessages) {
+            if (showErrorMessages) {
                 AutoClosingMessageBox.Show(message, "", 2000);
             }
         }
@@ -170,7 +170,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-               ShouldShowMessageBox("Error: InitializeConnection" + ex.Message.ToString());
+               ShouldShowMessageBox("Error: InitializeConnection" + ex.Message);
             }
         }
 
@@ -200,7 +200,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: InitializeConnection" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: InitializeConnection" + ex.Message);
             }
         }
 
@@ -215,13 +215,13 @@ namespace HPEliteBudsSystemtray
                 connection.ServiceClosed += Connection_ServiceClosed;
 
                 // The open status is not checked. RefreshData runs in either case.
-                AppServiceConnectionStatus status = await connection.OpenAsync();
+                await connection.OpenAsync();
 
                 RefreshData();
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: ReinitializeConnection" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: ReinitializeConnection" + ex.Message);
             }
         }
 
@@ -328,7 +328,7 @@ namespace HPEliteBudsSystemtray
                 {
                     notifyIcon.Icon = Properties.Resources.online;
                     title.Text = translatedStrings["subtitle"].ToString();
-                    title.Font = new Font("IXVEVO Simplified", 18F); ;
+                    title.Font = new Font("IXVEVO Simplified", 18F);
                     title.Top = 32;
                     title.Width = 280;
                     title.Height = 30;
@@ -404,7 +404,7 @@ namespace HPEliteBudsSystemtray
 
             } catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: ConnectedUI" + ex.Message.ToString()); }
+                ShouldShowMessageBox("Error: ConnectedUI" + ex.Message); }
         }
 
         private void DisconnectedUI()
@@ -544,7 +544,7 @@ namespace HPEliteBudsSystemtray
                 }
             } catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: DisconnectedUI" + ex.Message.ToString()); }
+                ShouldShowMessageBox("Error: DisconnectedUI" + ex.Message); }
         }
 
         private void UpdateLeftBatteryUI()
@@ -711,7 +711,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: UpdateLeftBatteryUI" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: UpdateLeftBatteryUI" + ex.Message);
             }
 
         }
@@ -872,7 +872,7 @@ namespace HPEliteBudsSystemtray
                 }
             } catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: UpdateRightBatteryUI" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: UpdateRightBatteryUI" + ex.Message);
             }
         }
 
@@ -918,7 +918,7 @@ namespace HPEliteBudsSystemtray
 
             } catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: UpdateDisconnectedUI" + ex.Message.ToString()); }
+                ShouldShowMessageBox("Error: UpdateDisconnectedUI" + ex.Message); }
         }
 
         private void UpdateConnectedUI()
@@ -952,7 +952,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: UpdateConnectedUI" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: UpdateConnectedUI" + ex.Message);
             }
         }
 
@@ -961,7 +961,7 @@ namespace HPEliteBudsSystemtray
             try
             {
                 // The loop also stops if connection becomes null.
-                while (connection != null && hostStatus.ToString() == "off")
+                while (connection != null && hostStatus == "off")
                 {
                     // This polls every 7000 ms, but only while hostStatus is "off". hostStatus
                     // starts as "on", so the loop exits at once unless it has been changed to
@@ -971,7 +971,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: RefreshData" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: RefreshData" + ex.Message);
             }
         }
 
@@ -989,7 +989,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: RequestStatus" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: RequestStatus" + ex.Message);
             }
         }
 
@@ -1013,7 +1013,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: NotifyIcon_Click" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: NotifyIcon_Click" + ex.Message);
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: Minimize" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: Minimize" + ex.Message);
             }
         }
 
@@ -1045,7 +1045,7 @@ namespace HPEliteBudsSystemtray
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: SendToUWP" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: SendToUWP" + ex.Message);
             }
         }
 
@@ -1161,11 +1161,11 @@ namespace HPEliteBudsSystemtray
                 }
                 // The response is discarded. Send failures are swallowed by the catch, so callers
                 // such as Exit always continue.
-                AppServiceResponse response = await connection.SendMessageAsync(message);
+                await connection.SendMessageAsync(message);
             }
             catch (Exception ex)
             {
-                ShouldShowMessageBox("Error: SendToUWP" + ex.Message.ToString());
+                ShouldShowMessageBox("Error: SendToUWP" + ex.Message);
             }
         }
     }
